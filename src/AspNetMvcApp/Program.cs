@@ -14,6 +14,7 @@ namespace AspNetMvcApp
     static IWebHost BuildWebHost(string[] args) =>
       WebHost.CreateDefaultBuilder(args.Skip(1).ToArray())
              .UseStartup<Startup>()
+             .UseKestrel(options => options.AllowSynchronousIO = true)
              .UseUrls($"http://127.0.0.1:{args.First()}")
              .Build();
   }

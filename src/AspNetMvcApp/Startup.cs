@@ -25,7 +25,7 @@ namespace AspNetMvcApp
     {
       services
         .AddRdlxConverter()
-        .AddMvc()
+        .AddMvc(options => options.EnableEndpointRouting = false)
         .AddNewtonsoftJson(options =>
                           {
                             options.SerializerSettings.ContractResolver = new DefaultContractResolver();
