@@ -29,7 +29,7 @@ namespace AspNetMvcApp.Tests
     private string WriteReport()
     {
       Directory.CreateDirectory(_folder);
-      var path = Path.Combine(_folder, "two.rdlx");
+      var path = Path.Combine(_folder, "two+one.rdlx");
       File.WriteAllText(path, "<Report><Body><ReportItems><Textbox Name=\"Title\"><Value>Hello</Value></Textbox>"
         + "<Textbox Name=\"Footer\"><Value>World</Value></Textbox></ReportItems></Body></Report>");
       return path;
@@ -49,13 +49,13 @@ namespace AspNetMvcApp.Tests
     {
       var client = CreateClient();
       var json = (await client.GetStringAsync(ReportUrl(WriteReport()))).Replace("Hello", "Changed");
-      var path = Path.Combine(_folder, "new", "saved.rdl");
+      var path = Path.Combine(_folder, "new", "saved+copy.rdl");
 
       var response = await client.PostAsync(ReportUrl(path), new StringContent(json));
 
       Assert.Equal("{\"reportId\":\"" + path + "\"}", await response.Content.ReadAsStringAsync());
       var saved = XElement.Load(path);
-      Assert.Equal("saved", (string) saved.Attribute("Name"));
+      Assert.Equal("saved+copy", (string) saved.Attribute("Name"));
       Assert.Equal("Changed", saved.Element("Body").Element("ReportItems").Element("Textbox").Element("Value").Value);
     }
 

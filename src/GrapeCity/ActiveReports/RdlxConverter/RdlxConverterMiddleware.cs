@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
@@ -24,14 +23,14 @@ namespace GrapeCity.ActiveReports.RdlxConverter
       {
         routes.MapGet("/reports/{reportId}", async (context) =>
             {
-              var reportPath = WebUtility.UrlDecode((string) context.GetRouteValue("reportId"));
+              var reportPath = Uri.UnescapeDataString((string) context.GetRouteValue("reportId"));
 
               await GetReportContent(reportPath)
                 .WriteTo(context.Response);
             })
         .MapPost("/reports/{reportId}", async (context) => 
             {
-              var reportPath = WebUtility.UrlDecode((string) context.GetRouteValue("reportId"));
+              var reportPath = Uri.UnescapeDataString((string) context.GetRouteValue("reportId"));
 
               var report = await LoadReportFromJsonAsync(context.Request);
               await UploadReportContent(report, reportPath)
@@ -108,14 +107,16 @@ namespace GrapeCity.ActiveReports.RdlxConverter
       {
         Directory.CreateDirectory(directoryName);
       }
-      using (var sw = new StreamWriter(reportPath, false, Encoding.UTF8))
+      var resourceLocator = GetResourceLocator(reportPath);
+      var persFilter = new PersistenceFilter(ReportComponentFactory.Instance, report, resourceLocator, null, false);
+      var content = new MemoryStream();
+      using (var sw = new StreamWriter(content, Encoding.UTF8))
       using (var writer = XmlWriter.Create(sw))
       {
-        var resourceLocator = GetResourceLocator(reportPath);
-        var persFilter = new PersistenceFilter(ReportComponentFactory.Instance, report, resourceLocator, null, false);
         persFilter.SerializeRoot(report, writer);
         writer.Flush();
       }
+      File.WriteAllBytes(reportPath, content.ToArray());
     }
   }
   
