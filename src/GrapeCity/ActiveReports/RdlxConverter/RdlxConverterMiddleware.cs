@@ -142,14 +142,14 @@ namespace GrapeCity.ActiveReports.RdlxConverter
     {
       public byte[] Bytes { get; }
       public string MimeType { get; }
-      public FileResponse(byte[] bytes, string mimeType) : base(200)
+      public FileResponse(byte[] bytes, string mimeType) : base(StatusCodes.Status200OK)
       {
         Bytes = bytes;
         MimeType = mimeType;
       }
     }
-    public static readonly Response NotFound = new Response(404);
-    public static readonly Response BadRequest = new Response(400);
+    public static readonly Response NotFound = new Response(StatusCodes.Status404NotFound);
+    public static readonly Response BadRequest = new Response(StatusCodes.Status400BadRequest);
     
     private readonly int _statusCode;
     
@@ -160,7 +160,7 @@ namespace GrapeCity.ActiveReports.RdlxConverter
     
     public static Response Json(object result)
     {
-      return new JsonResponse(200, result);
+      return new JsonResponse(StatusCodes.Status200OK, result);
     }
     
     public static Response File(byte[] bytes, string mimeType)
